@@ -1,0 +1,13 @@
+using System.Linq;
+using SimpleTaskManager.Domain.Entities;
+
+namespace SimpleTaskManager.Domain.Abstract
+{
+	/// <summary>
+	/// Read-only, queryable access to projects.
+	/// </summary>
+	public interface IProjectRepository
+	{
+		IQueryable<Project> Projects { get; }
+	}
+}

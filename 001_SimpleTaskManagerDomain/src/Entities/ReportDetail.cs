@@ -1,0 +1,17 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace SimpleTaskManager.Domain.Entities
+{
+    public class ReportDetail
+    {
+        public int ReportDetailID { get; set; }
+        public string FileName { get; set; }
+
+        [MaxLength]
+        public byte[] Data { get; set; }
+        public string ContentType { get; set; }
+
+        [InverseProperty("Details")]
+        public ReportHeader Header { get; set; }
+    }
+}
