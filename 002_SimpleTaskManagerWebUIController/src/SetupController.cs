@@ -64,7 +64,7 @@ namespace SimpleTaskManager.WebUI.Controllers
                 admin.PersonalIdentifier = "unknown";
                 admin.Position = "unknown";
                 admin.Role = UserRole.SuperUser;
-                admin.Status = StatusEnum.Active;
+                admin.Status = StatusEnum.Hired;
                 admin.ZIP = "unknown";
 
                 repository.CreateUser(admin, passEncrypter);

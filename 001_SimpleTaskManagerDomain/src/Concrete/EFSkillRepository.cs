@@ -25,7 +25,7 @@ namespace SimpleTaskManager.Domain.Concrete
 
         public void Edit(Skill skill)
         {
-            context.Entry(skill).State = System.Data.EntityState.Modified;
+            context.Entry(skill).State = System.Data.Entity.EntityState.Modified;
             context.SaveChanges();
         }
 

@@ -39,7 +39,7 @@ namespace SimpleTaskManager.Domain.Concrete
 
         public void EditTask(Task task)
         {
-            context.Entry(task).State = System.Data.EntityState.Modified;
+            context.Entry(task).State = System.Data.Entity.EntityState.Modified;
             context.SaveChanges();
         }
 

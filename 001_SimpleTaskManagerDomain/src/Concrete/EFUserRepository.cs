@@ -33,14 +33,14 @@ namespace SimpleTaskManager.Domain.Concrete
 
 
             deleted.Status = StatusEnum.InActive;
-            context.Entry<User>(deleted).State = System.Data.EntityState.Modified;
+            context.Entry<User>(deleted).State = System.Data.Entity.EntityState.Modified;
             context.SaveChanges();
         }
 
 
         public void EditUser(User user)
         {
-            context.Entry(user).State = System.Data.EntityState.Modified;
+            context.Entry(user).State = System.Data.Entity.EntityState.Modified;
             context.SaveChanges();
         }
 
@@ -66,7 +66,7 @@ namespace SimpleTaskManager.Domain.Concrete
         public void ChangeUserPassword(User user, string password, IPasswordEncrypter encrypter)
         {
             user.Password = encrypter.HashPassword(password);
-            context.Entry<User>(user).State = System.Data.EntityState.Modified;
+            context.Entry<User>(user).State = System.Data.Entity.EntityState.Modified;
             context.SaveChanges();
         }
 

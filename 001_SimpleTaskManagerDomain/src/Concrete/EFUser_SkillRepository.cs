@@ -24,7 +24,7 @@ namespace SimpleTaskManager.Domain.Concrete
 
         public void EditSkill(User_Skill skill)
         {
-            context.Entry(skill).State = System.Data.EntityState.Modified;
+            context.Entry(skill).State = System.Data.Entity.EntityState.Modified;
             context.SaveChanges();
         }
     }

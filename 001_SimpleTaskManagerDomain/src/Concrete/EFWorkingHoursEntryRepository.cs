@@ -30,7 +30,7 @@ namespace SimpleTaskManager.Domain.Concrete
 
         public void Edit(WorkingHoursEntry hours)
         {
-            context.Entry(hours).State = System.Data.EntityState.Modified;
+            context.Entry(hours).State = System.Data.Entity.EntityState.Modified;
             context.SaveChanges();
         }
     }

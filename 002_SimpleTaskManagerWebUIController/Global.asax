@@ -1,0 +1,1 @@
+<%@ Application Inherits="SimpleTaskManager.WebUI.MvcApplication" Language="C#" %>
