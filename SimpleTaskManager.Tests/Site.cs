@@ -74,7 +74,7 @@ namespace SimpleTaskManager.Tests
             Post("admin", "User", "Create", "", "Login=" + login + "&Password=pass-" + login
                 + "&FirstName=First" + login + "&LastName=Last&Address=Street 1&City=Town&Country=Land&ZIP=11000"
                 + "&Email=" + login + "@example.com&Position=" + position + "&PersonalIdentifier=ID-" + login
-                + "&DateOfBirth=1990-05-05");
+                + "&DateOfBirth=1990-05-05&Status=Hired");
             using (var db = Db())
             {
                 var user = db.Users.Single(u => u.Login == login);
@@ -131,6 +131,25 @@ namespace SimpleTaskManager.Tests
                 var roles = db.Users.Where(u => u.Login == login).ToList().Select(u => u.Role.ToString());
                 return new GenericPrincipal(new GenericIdentity(login, "Forms"), roles.ToArray());
             }
+        }
+
+        /// <summary>A file posted with a form.</summary>
+        public class PostedFile : HttpPostedFileBase
+        {
+            private readonly byte[] data;
+            private readonly string name, type;
+
+            public PostedFile(string name, string type, byte[] data)
+            {
+                this.name = name;
+                this.type = type;
+                this.data = data;
+            }
+
+            public override int ContentLength { get { return data.Length; } }
+            public override string ContentType { get { return type; } }
+            public override string FileName { get { return name; } }
+            public override Stream InputStream { get { return new MemoryStream(data); } }
         }
 
         private class KeepingInvoker : ControllerActionInvoker

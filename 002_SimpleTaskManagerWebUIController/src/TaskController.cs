@@ -468,7 +468,7 @@ namespace SimpleTaskManager.WebUI.Controllers
 
         private bool IsUserInGroupOrLeader(Domain.Entities.Task task)
         {
-            return task.Group.Any(u => u.Login.Equals(User.Identity.Name)) || task.Leader.Login.Equals(User.Identity.Name);
+            return task.Group.Any(u => u.Login.Equals(User.Identity.Name)) || (task.Leader != null && task.Leader.Login.Equals(User.Identity.Name));
         }
 
         private User GetCurrentUser()

@@ -254,10 +254,12 @@ namespace SimpleTaskManager.WebUI.Controllers
                 ViewBag.DisplayEdit = user.Login.Equals(User.Identity.Name);
                 model.UserTasks = new SelectList(user.Tasks.ToList(), "TaskID", "Name");               
                 model.Date = DateTime.Now;
+                model.UserID = user.UserID;
                 return View(model);
             }
             else
             {
+                workingHours.UserTasks = new SelectList(repository.Users.Single(x => x.UserID == workingHours.UserID).Tasks.ToList(), "TaskID", "Name");
                 return View(workingHours);
             }
         }
@@ -345,6 +347,7 @@ namespace SimpleTaskManager.WebUI.Controllers
             }
             else
             {
+                ViewBag.Skills = skillsRepo.Skills.ToList();
                 var user = repository.Users.Single(u => u.UserID == skill.UserId);
                 ViewBag.UserName = user.FirstName + " " + user.LastName;
                 return View(skill);

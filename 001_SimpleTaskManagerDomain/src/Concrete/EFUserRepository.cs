@@ -20,12 +20,12 @@ namespace SimpleTaskManager.Domain.Concrete
         {
             User deleted = context.Users.Single(u => u.UserID == id);
 
-            foreach (Task t in deleted.LeaderOf.Where(t => t.Status != TaskStatusEnum.Finished))
+            foreach (Task t in deleted.LeaderOf.Where(t => t.Status != TaskStatusEnum.Finished).ToList())
             {
                 t.RemoveLeader();
             }
 
-            foreach (Task t in deleted.Tasks)
+            foreach (Task t in deleted.Tasks.ToList())
             {
                 t.Group.Remove(deleted);
             }
