@@ -180,6 +180,7 @@ namespace SimpleTaskManager.Tests
             int project = CreateTask("bob", -1, "Website");
             Post("bob", "Task", "AssignPeople", "id=" + project, "users=" + amy + "&users=" + bob);
             Assert.True(((PartialViewResult)Get("bob", "User", "SkillsList", "id=" + amy)).ViewBag.CanRate);
+            Assert.False(((PartialViewResult)Get("bob", "User", "SkillsList", "id=" + UserId("admin"))).ViewBag.CanRate);
             Post("bob", "User", "RateSkill", "", "User_SkillID=" + skill.User_SkillID + "&UserId=" + amy + "&SkillId=1&Rating=5");
             using (var db = Db())
             {

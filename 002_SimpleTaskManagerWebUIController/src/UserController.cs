@@ -406,13 +406,17 @@ namespace SimpleTaskManager.WebUI.Controllers
 
         /// <summary>
         /// This methed cheks recursively if the user with id bosId is a boss
-        /// (directly or undirectly) of the user with id subordinateId
+        /// (directly or undirectly) of the user with id subordinateId; visited holds the bosses
+        /// already asked, so a leader in their own group, or a circle of leaders, ends the search
         /// </summary>
-        private bool IsUserBossOfUser(int bossId, int subordinateId)
+        private bool IsUserBossOfUser(int bossId, int subordinateId, HashSet<int> visited = null)
         {
+            visited = visited ?? new HashSet<int>();
+            if (!visited.Add(bossId))
+                return false;
             User boss = repository.Users.Single(u => u.UserID == bossId);
             return boss.LeaderOf.Any(t => t.Group.Any(g => g.UserID == subordinateId) || 
-                        t.Group.Any(g => IsUserBossOfUser(g.UserID, subordinateId)));
+                        t.Group.Any(g => IsUserBossOfUser(g.UserID, subordinateId, visited)));
         }
     }
 }
