@@ -200,14 +200,7 @@ namespace SimpleTaskManager.Tests
             public override NameValueCollection Form { get { return form; } }
             public override NameValueCollection Headers { get { return new NameValueCollection(); } }
             public override HttpFileCollectionBase Files { get { return files; } }
-            public override int ContentLength { get { return 0; } }
             public override string ContentType { get { return "application/x-www-form-urlencoded"; } }
-            public override bool IsAuthenticated { get { return true; } }
-            public override string AppRelativeCurrentExecutionFilePath { get { return "~/"; } }
-            public override string PathInfo { get { return ""; } }
-            public override string ApplicationPath { get { return "/"; } }
-            public override Uri Url { get { return new Uri("http://localhost/"); } }
-            public override HttpCookieCollection Cookies { get { return new HttpCookieCollection(); } }
             public override void ValidateInput() { }
         }
 
@@ -219,14 +212,10 @@ namespace SimpleTaskManager.Tests
 
             public override int Count { get { return file == null ? 0 : 1; } }
             public override HttpPostedFileBase this[int index] { get { return file; } }
-            public override HttpPostedFileBase this[string name] { get { return file; } }
-            public override string[] AllKeys { get { return file == null ? new string[0] : new[] { "File" }; } }
         }
 
         private class Response : HttpResponseBase
         {
-            private readonly HttpCookieCollection cookies = new HttpCookieCollection();
-            public override HttpCookieCollection Cookies { get { return cookies; } }
             public override HttpCachePolicyBase Cache { get { return new Cache(); } }
         }
 
