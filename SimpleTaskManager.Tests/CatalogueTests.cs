@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Web;
 using System.Web.Mvc;
 using SimpleTaskManager.Domain.Entities;
 using SimpleTaskManager.WebUI.Models;
@@ -25,7 +26,9 @@ namespace SimpleTaskManager.Tests
             Post("max", "Skills", "Create", "", "Name=SQL");
             Post("max", "Skills", "Create", "", "Name=Go");
             Post("max", "Skills", "Edit", "", "SkillID=1&Name=SQLite");
-            Get("max", "Skills", "Delete", "id=2");
+            Assert.Throws<HttpException>(() => Get("max", "Skills", "Delete", "id=2"));
+            Assert.Equal(2, ((List<Skill>)((ViewResult)Get("amy", "Skills", "Index")).Model).Count);
+            Post("max", "Skills", "Delete", "id=2", "");
 
             var seen = (ViewResult)Get("amy", "Skills", "Index");
             Assert.Equal(new[] { "SQLite" }, ((List<Skill>)seen.Model).Select(s => s.Name).ToArray());

@@ -6,6 +6,8 @@ using System.IO;
 using System.Linq;
 using System.Security.Principal;
 using System.Web;
+using System.Web.Helpers;
+using System.Web.Hosting;
 using System.Web.Mvc;
 using System.Web.Routing;
 using SimpleTaskManager.Domain.Concrete;
@@ -116,7 +118,16 @@ namespace SimpleTaskManager.Tests
                 new DictionaryValueProvider<object>(routeData.Values, CultureInfo.InvariantCulture),
                 new NameValueCollectionValueProvider(request.QueryString, CultureInfo.InvariantCulture) };
             var context = new Context(request, Principal(login));
-            HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(TextWriter.Null));
+            HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(TextWriter.Null)) { User = context.User };
+            if (method == "POST")
+            {
+                // As a browser posts a form that the site rendered: with its anti-forgery token and
+                // cookie, which ValidateAntiForgeryToken reads from HttpContext.Current.
+                string cookieToken, formToken;
+                AntiForgery.GetTokens(null, out cookieToken, out formToken);
+                HttpContext.Current = new HttpContext(new Worker(form + "&" + AntiForgeryConfig.CookieName + "=" + formToken,
+                    AntiForgeryConfig.CookieName + "=" + cookieToken)) { User = context.User };
+            }
             ((IController)controller).Execute(new RequestContext(context, routeData));
             return invoker.Result;
         }
@@ -150,6 +161,33 @@ namespace SimpleTaskManager.Tests
             public override string ContentType { get { return type; } }
             public override string FileName { get { return name; } }
             public override Stream InputStream { get { return new MemoryStream(data); } }
+        }
+
+        private class Worker : SimpleWorkerRequest
+        {
+            private readonly byte[] body;
+            private readonly string cookie;
+
+            public Worker(string form, string cookie) : base("/", AppDomain.CurrentDomain.GetData(".appPath").ToString(), "", "", TextWriter.Null)
+            {
+                body = System.Text.Encoding.UTF8.GetBytes(form);
+                this.cookie = cookie;
+            }
+
+            public override string GetHttpVerbName() { return "POST"; }
+            public override byte[] GetPreloadedEntityBody() { return body; }
+            public override bool IsEntireEntityBodyIsPreloaded() { return true; }
+
+            public override string GetKnownRequestHeader(int index)
+            {
+                switch (index)
+                {
+                    case HeaderContentType: return "application/x-www-form-urlencoded";
+                    case HeaderContentLength: return body.Length.ToString();
+                    case HeaderCookie: return cookie;
+                    default: return base.GetKnownRequestHeader(index);
+                }
+            }
         }
 
         private class KeepingInvoker : ControllerActionInvoker

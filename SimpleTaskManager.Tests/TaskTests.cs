@@ -51,6 +51,8 @@ namespace SimpleTaskManager.Tests
             var parents = (IEnumerable<Task>)((PartialViewResult)Get("bob", "Task", "TaskStructure", "id=" + mockups)).Model;
             Assert.Equal(new[] { "Website", "Design" }, parents.Select(t => t.Name).ToArray());
             Assert.IsType<HttpNotFoundResult>(Get("bob", "Task", "Details", "id=999"));
+            var sameDay = new Task { SubTasks = new List<Task>(), Status = TaskStatusEnum.InProgress, StartDate = DateTime.Today, EndDate = DateTime.Today };
+            Assert.Equal(0m, sameDay.Progress);
         }
 
         [Fact]
@@ -61,6 +63,7 @@ namespace SimpleTaskManager.Tests
             Post("amy", "Task", "Edit", "", "TaskID=" + design + "&Name=Design&LeaderId=" + bob + "&GroupSize=1&EndDate=2099-01-01&StartDate=2020-01-01&Status=New&Rating=0");
 
             Assert.IsType<HttpNotFoundResult>(Get("bob", "Task", "Create", "parentId=" + project));
+            Assert.IsType<HttpNotFoundResult>(Post("bob", "Task", "Create", "parentId=" + project, "Name=Sneak&GroupSize=1&EndDate=2099-01-01"));
             Assert.IsType<ViewResult>(Get("bob", "Task", "Create", "parentId=" + design));
             Assert.IsType<ViewResult>(Get("amy", "Task", "Create", "parentId=" + design));
             var sameName = (ViewResult)Post("bob", "Task", "Create", "parentId=" + design, "Name=website&GroupSize=1&EndDate=2099-01-01");
@@ -75,6 +78,7 @@ namespace SimpleTaskManager.Tests
             Assert.IsType<HttpNotFoundResult>(Get("bob", "Task", "Edit", "id=" + project));
             string form = "TaskID=" + project + "&LeaderId=" + amy + "&GroupSize=3&EndDate=2099-01-01&Description=New&StartDate=2020-02-02&Status=InProgress&Rating=4&Name=";
 
+            Assert.IsType<HttpNotFoundResult>(Post("bob", "Task", "Edit", "", form + "Bobs"));
             Assert.False(((ViewResult)Post("amy", "Task", "Edit", "", form + "SHOP")).ViewData.ModelState.IsValid);
             Assert.IsType<RedirectToRouteResult>(Post("amy", "Task", "Edit", "", form + "Website"));
             using (var db = Db())
@@ -94,6 +98,7 @@ namespace SimpleTaskManager.Tests
             int design = CreateTask("amy", project, "Design");
             CreateTask("amy", design, "Mockups");
             Assert.IsType<HttpNotFoundResult>(Get("bob", "Task", "Delete", "id=" + design));
+            Assert.IsType<HttpNotFoundResult>(Post("bob", "Task", "Delete", "id=" + design, ""));
 
             var toParent = (RedirectToRouteResult)Post("amy", "Task", "Delete", "id=" + design, "");
             Assert.Equal(project, toParent.RouteValues["id"]);
@@ -117,6 +122,7 @@ namespace SimpleTaskManager.Tests
 
             var siblings = (IEnumerable<Task>)((PartialViewResult)Get("amy", "Task", "AddRequirement", "id=" + test)).ViewBag.Siblings;
             Assert.Equal(new[] { "Build", "Design", "Test" }, siblings.Select(t => t.Name).ToArray());
+            Assert.IsType<HttpNotFoundResult>(Post("bob", "Task", "AddRequirement", "id=" + test, "tasks=" + build));
             Post("amy", "Task", "AddRequirement", "id=" + test, "tasks=" + build + "&tasks=" + design);
             Assert.Equal(new[] { build, design }, required());
             Post("amy", "Task", "AddRequirement", "id=" + test, "tasks=" + design);
@@ -134,6 +140,7 @@ namespace SimpleTaskManager.Tests
             var hired = (IEnumerable<User>)((PartialViewResult)Get("amy", "Task", "AssignPeople", "id=" + project)).ViewBag.UserList;
             Assert.Equal(new[] { "admin", "amy" }, hired.Select(u => u.Login).ToArray());
 
+            Assert.IsType<HttpNotFoundResult>(Post(null, "Task", "AssignPeople", "id=" + project, "users=" + amy));
             Post("amy", "Task", "AssignPeople", "id=" + project, "users=" + amy);
             var fromParent = (IEnumerable<User>)((PartialViewResult)Get("amy", "Task", "AssignPeople", "id=" + design)).ViewBag.UserList;
             Assert.Equal(new[] { "amy" }, fromParent.Select(u => u.Login).ToArray());
@@ -172,6 +179,7 @@ namespace SimpleTaskManager.Tests
             Assert.IsType<HttpNotFoundResult>(Get("admin", "Task", "ReportData", ids));
             Assert.IsType<HttpNotFoundResult>(Get("bob", "Task", "ApproveReport", ids));
 
+            Assert.IsType<HttpNotFoundResult>(Post("bob", "Task", "ApproveReport", ids, ""));
             Post("amy", "Task", "ApproveReport", ids, "");
             var details = (ViewResult)Get("admin", "Task", "ReportDetails", ids);
             Assert.Equal(amy, ((ReportHeader)details.Model).ApprovedById);

@@ -81,6 +81,7 @@ namespace SimpleTaskManager.Tests
                 + "&Role=Worker&Status=Hired&FirstName=Amy&LastName=Last&Address=New 2&City=Town&Country=Land&ZIP=11000"
                 + "&Email=amy@example.com&Position=Tester&PersonalIdentifier=ID-amy&DateOfBirth=1990-05-05&Login=";
 
+            Assert.Equal("InsufficientPermissions", ((ViewResult)Post("bob", "User", "Edit", "", form + "amy")).ViewName);
             var taken = (ViewResult)Post("amy", "User", "Edit", "", form + "BOB");
             Assert.Equal("That login is already taken.", taken.ViewData.ModelState["Login"].Errors.Single().ErrorMessage);
 
@@ -126,6 +127,9 @@ namespace SimpleTaskManager.Tests
                 Assert.Null(task.LeaderId);
                 Assert.Equal(TaskStatusEnum.LeaderNeeded, task.Status);
             }
+            var unloaded = new Task { LeaderId = amy };
+            unloaded.RemoveLeader();
+            Assert.Null(unloaded.LeaderId);
             Assert.IsType<ViewResult>(Get("admin", "Task", "Reports", "id=" + project));
         }
 
@@ -133,6 +137,7 @@ namespace SimpleTaskManager.Tests
         public void WorkingHoursAreLoggedTwiceListedAndDeleted()
         {
             int amy = CreateUser("amy", UserRole.Worker);
+            int bob = CreateUser("bob", UserRole.Worker);
             var first = (WorkingHoursModel)((ViewResult)LogHours("amy", amy, DateTime.Today, 3)).Model;
             LogHours("amy", first.UserID, DateTime.Today, 2);
 
@@ -140,7 +145,10 @@ namespace SimpleTaskManager.Tests
             Assert.Equal(new[] { 3, 2 }, list.WorkingHoursEntries.Select(e => e.Hours).ToArray());
             Assert.Equal(5, ((PartialViewResult)Get("amy", "User", "MyWorkingHours")).ViewBag.WorkedHours);
 
-            Get("amy", "User", "DeleteHours", "id=" + list.WorkingHoursEntries.First().WorkingHoursEntryID);
+            Assert.Equal("InsufficientPermissions", ((ViewResult)LogHours("amy", bob, DateTime.Today, 1)).ViewName);
+            string entry = "id=" + list.WorkingHoursEntries.First().WorkingHoursEntryID;
+            Assert.Equal("InsufficientPermissions", ((ViewResult)Post("bob", "User", "DeleteHours", entry, "")).ViewName);
+            Post("amy", "User", "DeleteHours", entry, "");
             Assert.Equal(2, ((PartialViewResult)Get("amy", "User", "MyWorkingHours")).ViewBag.WorkedHours);
 
             var mistake = (ViewResult)Post("amy", "User", "Hours", "", "UserID=" + amy + "&TaskID=1&Date=" + DateTime.Today.ToString("yyyy-MM-dd") + "&Hours=");
@@ -176,12 +184,16 @@ namespace SimpleTaskManager.Tests
             Assert.Equal(3, skill.Rating);
             Assert.True(own.ViewBag.DisplayDelete);
             Assert.False(own.ViewBag.CanRate);
+            string rating = "User_SkillID=" + skill.User_SkillID + "&UserId=" + amy + "&SkillId=1&Rating=5";
+            Assert.Equal("InsufficientPermissions", ((ViewResult)Post("bob", "User", "Skills", "", "UserId=" + amy + "&SkillId=1&Rating=1")).ViewName);
+            Assert.Equal("InsufficientPermissions", ((ViewResult)Post("bob", "User", "RateSkill", "", rating)).ViewName);
+            Assert.Equal("InsufficientPermissions", ((ViewResult)Post("bob", "User", "DeleteSkill", "id=" + skill.User_SkillID, "")).ViewName);
 
             int project = CreateTask("bob", -1, "Website");
             Post("bob", "Task", "AssignPeople", "id=" + project, "users=" + amy + "&users=" + bob);
             Assert.True(((PartialViewResult)Get("bob", "User", "SkillsList", "id=" + amy)).ViewBag.CanRate);
             Assert.False(((PartialViewResult)Get("bob", "User", "SkillsList", "id=" + UserId("admin"))).ViewBag.CanRate);
-            Post("bob", "User", "RateSkill", "", "User_SkillID=" + skill.User_SkillID + "&UserId=" + amy + "&SkillId=1&Rating=5");
+            Post("bob", "User", "RateSkill", "", rating);
             using (var db = Db())
             {
                 var rated = db.User_Skills.Single();
@@ -189,7 +201,7 @@ namespace SimpleTaskManager.Tests
                 Assert.Equal(bob, rated.ApprovedById);
             }
 
-            Get("amy", "User", "DeleteSkill", "id=" + skill.User_SkillID);
+            Post("amy", "User", "DeleteSkill", "id=" + skill.User_SkillID, "");
             using (var db = Db())
                 Assert.Empty(db.User_Skills);
         }

@@ -8,11 +8,13 @@ namespace SimpleTaskManager.WebUI.Controllers
     {
         public ActionResult Index()
         {
-            var context = new EFDbContext();
-            if (Initializer.IsFirstRun(context))
-                return RedirectToAction("Index", "Setup");
-            else
-                return RedirectToAction("Dashboard");
+            using (var context = new EFDbContext())
+            {
+                if (Initializer.IsFirstRun(context))
+                    return RedirectToAction("Index", "Setup");
+                else
+                    return RedirectToAction("Dashboard");
+            }
         }
 
         [Authorize]

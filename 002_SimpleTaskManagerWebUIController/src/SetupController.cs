@@ -77,8 +77,8 @@ namespace SimpleTaskManager.WebUI.Controllers
 
         private bool IsFirstRun()
         {
-            var context = new EFDbContext();
-            return Initializer.IsFirstRun(context);
+            using (var context = new EFDbContext())
+                return Initializer.IsFirstRun(context);
         }
     }
 }

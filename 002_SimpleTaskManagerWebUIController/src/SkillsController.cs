@@ -43,7 +43,9 @@ namespace SimpleTaskManager.WebUI.Controllers
         [Authorize(Roles = "Manager, SuperUser")]
         public ActionResult Edit(int id)
         {
-            Skill skill = repository.Skills.Single(s => s.SkillID == id);
+            Skill skill = repository.Skills.SingleOrDefault(s => s.SkillID == id);
+            if (skill == null)
+                return HttpNotFound();
             return View(skill);
         }
 
@@ -60,6 +62,8 @@ namespace SimpleTaskManager.WebUI.Controllers
             return View(skill);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         [Authorize(Roles = "Manager, SuperUser")]
         public ActionResult Delete(int id)
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Data.Entity;
 using System.Web;
 using System.Web.Mvc;
 using SimpleTaskManager.Domain.Abstract;
@@ -78,6 +79,11 @@ namespace SimpleTaskManager.WebUI.Controllers
         [Authorize]
         public ActionResult Create(Domain.Entities.Task task, int parentId)
         {
+            if (parentId != -1 && !IsUserLeader(GetTaskByID(parentId)))
+            {
+                return HttpNotFound();
+            }
+
             if (ModelState.IsValidField("Name") && repository.Tasks.Any(x => x.Name.Equals(task.Name, StringComparison.OrdinalIgnoreCase)))
             {
                 ModelState.AddModelError("Name", "That name is already taken.");
@@ -121,6 +127,11 @@ namespace SimpleTaskManager.WebUI.Controllers
         [HttpPost]
         public ActionResult Edit(Domain.Entities.Task task)
         {
+            if (!IsUserLeader(repository.Tasks.AsNoTracking().SingleOrDefault(t => t.TaskID == task.TaskID)))
+            {
+                return HttpNotFound();
+            }
+
             if (ModelState.IsValidField("Name"))
             {
                 if (repository.Tasks.Any(x => x.Name.Equals(task.Name, StringComparison.OrdinalIgnoreCase) && x.TaskID != task.TaskID))
@@ -158,7 +169,12 @@ namespace SimpleTaskManager.WebUI.Controllers
         [HttpPost, ActionName("Delete")]
         public ActionResult DeleteConfirmed(int id)
         {
-            Domain.Entities.Task parentTask = GetTaskByID(id).ParentTask;
+            Domain.Entities.Task task = GetTaskByID(id);
+            if (!IsUserLeader(task))
+            {
+                return HttpNotFound();
+            }
+            Domain.Entities.Task parentTask = task.ParentTask;
             repository.DeleteTask(id);
             return (parentTask != null) ? RedirectToAction("Details", new {id = parentTask.TaskID}) : RedirectToAction("Index", "Projects");
         }
@@ -182,6 +198,10 @@ namespace SimpleTaskManager.WebUI.Controllers
         public ActionResult AddRequirement(FormCollection formData, int id)
         {
             Domain.Entities.Task task = GetTaskByID(id);
+            if (!IsUserLeader(task))
+            {
+                return HttpNotFound();
+            }
 
             string[] tasks = Request.Form.GetValues("tasks");
 
@@ -261,6 +281,10 @@ namespace SimpleTaskManager.WebUI.Controllers
         public ActionResult AssignPeople(FormCollection formData, int id)
         {
             Domain.Entities.Task task = GetTaskByID(id);
+            if (!IsUserLeader(task))
+            {
+                return HttpNotFound();
+            }
 
             string[] users = Request.Form.GetValues("users");
 
@@ -417,6 +441,11 @@ namespace SimpleTaskManager.WebUI.Controllers
         [Authorize]
         public ActionResult ApproveReportConfirmed(int taskId, int reportId)
         {
+            if (!IsUserLeader(GetTaskByID(taskId)))
+            {
+                return HttpNotFound();
+            }
+
             repository.ApproveReport(taskId, reportId, GetCurrentUser().UserID);
 
             return RedirectToAction("ReportDetails", new { taskId = taskId, reportId = reportId });

@@ -41,13 +41,15 @@ namespace SimpleTaskManager.WebUI.Controllers
         }
 
         [Authorize(Roles = "Manager, SuperUser")]
-        public ViewResult Details(int id = 0)
+        public ActionResult Details(int id = 0)
         {
             User model = null;
             if (id == 0)
                 model = repository.Users.Single(u => u.Login.Equals(User.Identity.Name));
             else
                 model = repository.Users.SingleOrDefault(u => u.UserID == id);
+            if (model == null)
+                return HttpNotFound();
             ViewBag.UserSkills = model.User_Skills.Count > 0;
             ViewBag.UserTasks = model.Tasks.Count > 0;
 
@@ -125,6 +127,8 @@ namespace SimpleTaskManager.WebUI.Controllers
         [HttpPost]
         public ActionResult Edit(User user)
         {
+            if (User.IsInRole("Worker") && !repository.Users.Any(x => x.UserID == user.UserID && x.Login.Equals(User.Identity.Name)))
+                return View("InsufficientPermissions");
             ViewBag.Admin = User.IsInRole("SuperUser");
             ViewBag.Manager = User.IsInRole("Manager");
             if (ModelState.IsValidField("Login"))
@@ -241,6 +245,8 @@ namespace SimpleTaskManager.WebUI.Controllers
         [ActionName("Hours")]
         public ActionResult Hours(WorkingHoursModel workingHours)
         {
+            if (workingHours.UserID != repository.Users.Single(u => u.Login.Equals(User.Identity.Name)).UserID && !User.IsInRole("SuperUser") && !User.IsInRole("Manager"))
+                return View("InsufficientPermissions");
             if (ModelState.IsValid)
             {
                 WorkingHoursEntry working = new WorkingHoursEntry();
@@ -286,8 +292,12 @@ namespace SimpleTaskManager.WebUI.Controllers
         }
 
         [Authorize]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult DeleteHours(int id)
         {
+            if (!hoursRep.WorkingHoursEntries.Any(w => w.WorkingHoursEntryID == id && w.User.Login.Equals(User.Identity.Name)))
+                return View("InsufficientPermissions");
             hoursRep.Delete(id);
             return RedirectToAction("Hours");
         }
@@ -340,6 +350,8 @@ namespace SimpleTaskManager.WebUI.Controllers
         [ActionName("Skills")]
         public ActionResult Skills(User_Skill skill)
         {
+            if (skill.UserId != repository.Users.Single(u => u.Login.Equals(User.Identity.Name)).UserID && !User.IsInRole("SuperUser") && !User.IsInRole("Manager"))
+                return View("InsufficientPermissions");
             if (ModelState.IsValid)
             {
                 repository.AddSkill(skill.UserId, skill);
@@ -376,9 +388,13 @@ namespace SimpleTaskManager.WebUI.Controllers
         }
 
         [Authorize]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult DeleteSkill(int id)
         {
             User_Skill skill = userSkillRepo.User_Skills.Single(s => s.User_SkillID == id);
+            if (!skill.User.Login.Equals(User.Identity.Name))
+                return View("InsufficientPermissions");
             userSkillRepo.Delete(id);
             return RedirectToAction("Skills", new { id = skill.UserId });
         }
@@ -395,6 +411,9 @@ namespace SimpleTaskManager.WebUI.Controllers
         [HttpPost]
         public ActionResult RateSkill(User_Skill skill)
         {
+            if (!User.IsInRole("SuperUser") && !User.IsInRole("Manager") &&
+                !IsUserBossOfUser(repository.Users.Single(u => u.Login.Equals(User.Identity.Name)).UserID, skill.UserId))
+                return View("InsufficientPermissions");
             if (ModelState.IsValid)
             {
                 skill.ApprovedById = repository.Users.Single(u => u.Login.Equals(User.Identity.Name)).UserID;

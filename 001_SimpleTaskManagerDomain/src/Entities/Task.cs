@@ -37,7 +37,7 @@ namespace SimpleTaskManager.Domain.Entities
                         case TaskStatusEnum.InProgress:
                             int passed = new TimeSpan(DateTime.Now.Ticks - StartDate.Ticks).Days;
                             int all = new TimeSpan(EndDate.Ticks - StartDate.Ticks).Days;
-                            return (decimal)passed / all;
+                            return (decimal)passed / Math.Max(all, 1);
                         case TaskStatusEnum.New:
                             return 0;
                         case TaskStatusEnum.Pending:
@@ -109,6 +109,7 @@ namespace SimpleTaskManager.Domain.Entities
         public void RemoveLeader()
         {
             Leader = null;
+            LeaderId = null;
             Status = TaskStatusEnum.LeaderNeeded;
         }
     }
