@@ -1,11 +1,11 @@
 #!/usr/bin/env bash
 # Builds the site and serves it on 127.0.0.1:$PORT (default 8080): nginx in front of
-# fastcgi-mono-server4. Runs until stopped; the database is 002_SimpleTaskManagerWebUIController/App_Data/SimpleTaskManager.db.
+# fastcgi-mono-server4. Runs until stopped; the database is SimpleTaskManager.WebUI/App_Data/SimpleTaskManager.db.
 set -euo pipefail
 cd "$(dirname "$0")"
 PORT=${PORT:-8080}
 FCGI_PORT=${FCGI_PORT:-$((PORT + 1000))}
-ROOT=$PWD/002_SimpleTaskManagerWebUIController
+ROOT=$PWD/SimpleTaskManager.WebUI
 RUN=$PWD/.run
 dotnet build "$ROOT/SimpleTaskManager.WebUI.csproj" -v q -nologo
 mkdir -p "$ROOT/App_Data" "$RUN/tmp"

@@ -28,7 +28,7 @@ namespace SimpleTaskManager.Tests
         // The site's web root, so that FormsAuthentication and the configuration read it as the host would.
         static Site()
         {
-            string webRoot = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../002_SimpleTaskManagerWebUIController/"));
+            string webRoot = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../SimpleTaskManager.WebUI/"));
             AppDomain.CurrentDomain.SetData(".appPath", webRoot);
             AppDomain.CurrentDomain.SetData(".appVPath", "/");
         }
