@@ -27,9 +27,9 @@ namespace SimpleTaskManager.Domain.Abstract
 		void DeleteTask(int id);
 
 		/// <summary>
-		/// Attaches a report to the task given by TaskId.
+		/// Attaches a report to the task given by taskId.
 		/// </summary>
-		void AddReport(int TaskId, ReportHeader report);
+		void AddReport(int taskId, ReportHeader report);
 		/// <summary>
 		/// Marks the report under the given task as approved, recording approverId as the approver.
 		/// </summary>

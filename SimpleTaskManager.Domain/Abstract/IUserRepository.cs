@@ -17,6 +17,6 @@ namespace SimpleTaskManager.Domain.Abstract
 		/// <summary>
 		/// Adds the given skill record to a user.
 		/// </summary>
-		void AddSkill(int p, User_Skill skill);
+		void AddSkill(int userId, User_Skill skill);
 	}
 }

@@ -71,9 +71,9 @@ namespace SimpleTaskManager.Domain.Concrete
         }
 
 
-        public void AddSkill(int p, User_Skill skill)
+        public void AddSkill(int userId, User_Skill skill)
         {
-            User user = context.Users.Single(u => u.UserID == p);
+            User user = context.Users.Single(u => u.UserID == userId);
 
             if (!user.User_Skills.Any(s => s.SkillId == skill.SkillId))
                 user.User_Skills.Add(skill);

@@ -15,9 +15,9 @@ namespace SimpleTaskManager.Domain.Concrete
             get { return context.WorkingHoursEntries; }
         }
 
-        public void Add(WorkingHoursEntry myHours)
+        public void Add(WorkingHoursEntry hours)
         {
-            context.WorkingHoursEntries.Add(myHours);
+            context.WorkingHoursEntries.Add(hours);
             context.SaveChanges();
         }
 

@@ -15,11 +15,11 @@ namespace SimpleTaskManager.Domain.Concrete
 
             byte[] rawData = encoding.GetBytes(password);
 
-            byte[] rez = sha.ComputeHash(rawData);
+            byte[] hash = sha.ComputeHash(rawData);
 
             string str = string.Empty;
 
-            foreach (byte b in rez)
+            foreach (byte b in hash)
             {
                 str += String.Format("{0:x2}", b);
             }

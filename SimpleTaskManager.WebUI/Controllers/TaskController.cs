@@ -270,7 +270,7 @@ namespace SimpleTaskManager.WebUI.Controllers
         {
             Domain.Entities.Task task = GetTaskByID(id);
 
-            ViewBag.UserList = (task.ParentTask != null) ? task.ParentTask.Group.Where(u => u.StatusRep == 1).AsEnumerable() : userRepository.Users.Where(u => u.StatusRep == 1).AsEnumerable();
+            ViewBag.UserList = (task.ParentTask != null) ? task.ParentTask.Group.Where(u => u.StatusRep == (int)StatusEnum.Hired).AsEnumerable() : userRepository.Users.Where(u => u.StatusRep == (int)StatusEnum.Hired).AsEnumerable();
 
             return PartialView(task);
         }

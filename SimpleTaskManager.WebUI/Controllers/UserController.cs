@@ -34,7 +34,7 @@ namespace SimpleTaskManager.WebUI.Controllers
             IQueryable<User> users;
             if (showInactive)
                 users = repository.Users.Where(u => !u.Login.Equals("baseUser"));
-            else users = repository.Users.Where(u => u.StatusRep != 2 && !u.Login.Equals("baseUser"));
+            else users = repository.Users.Where(u => u.StatusRep != (int)StatusEnum.InActive && !u.Login.Equals("baseUser"));
             ViewBag.showInactive = showInactive;
             users = users.OrderBy(u => u.FirstName);
             return View(users);
